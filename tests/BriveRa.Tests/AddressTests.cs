@@ -1,0 +1,60 @@
+using System;
+using System.Collections.Concurrent;
+using System.Linq;
+using System.Threading.Tasks;
+using BriveRa;
+using Dorrorel_Core.Interfaces.Communications;
+using Xunit;
+
+namespace BriveRa.Tests
+{
+    public class AddressTests
+    {
+        private static async Task WaitFor(Func<bool> condition)
+        {
+            for (var i = 0; i < 100 && !condition(); i++) await Task.Delay(50);
+            Assert.True(condition());
+        }
+
+        [Fact]
+        public async Task HostnameResolvesAndStatusReturns()
+        {
+            var driver = new PanasonicAwSeriesDriver(new DorrorelRemoteDeviceConfiguration.NetworkConfiguration { Hostname = "localhost" });
+            await WaitFor(() => driver.IpAddress == "127.0.0.1" && driver.Status == StatusCodes.Good);
+
+            var statuses = new ConcurrentQueue<StatusCodes>();
+            driver.StatusChanged += (s, e) => statuses.Enqueue(e.Status);
+            await driver.ResolveHostname("localhost");
+
+            Assert.Equal(new[] { StatusCodes.InitializingHardware, StatusCodes.HostnameResolved, StatusCodes.Good }, statuses);
+            Assert.Equal("localhost", driver.Hostname);
+            Assert.Equal("127.0.0.1", driver.IpAddress);
+        }
+
+        [Fact]
+        public async Task UnresolvableHostnameBlocksSending()
+        {
+            var driver = new PanasonicAwSeriesDriver(new DorrorelRemoteDeviceConfiguration.NetworkConfiguration { IpAddress = "127.0.0.1" });
+            var statuses = new ConcurrentQueue<StatusCodes>();
+            driver.StatusChanged += (s, e) => statuses.Enqueue(e.Status);
+
+            // Longer than any hostname may be, so it fails without asking a name server.
+            await driver.ResolveHostname(new string('a', 300) + ".invalid");
+
+            Assert.Equal(new[] { StatusCodes.InitializingHardware, StatusCodes.HostnameResolutionFailed, StatusCodes.Good }, statuses);
+            Assert.Equal("255.255.255.255", driver.IpAddress);
+        }
+
+        [Fact]
+        public void IpAddressSetterRejectsNonAddressAndIpv6()
+        {
+            var driver = new PanasonicAwSeriesDriver(new DorrorelRemoteDeviceConfiguration.NetworkConfiguration { IpAddress = "127.0.0.1" });
+
+            driver.IpAddress = "::1";
+            Assert.Equal("127.0.0.1", driver.IpAddress);
+
+            driver.IpAddress = "camera.local";
+            Assert.Equal("255.255.255.255", driver.IpAddress);
+        }
+    }
+}
