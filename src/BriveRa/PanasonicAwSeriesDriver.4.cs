@@ -246,8 +246,9 @@ namespace BriveRa
                 ClassLogger.Verbose("[{Device}]: Parsing Preset: [{Preset}] ", this, rawPresetResp);
                 if (ushort.TryParse(rawPresetResp, out var preset))
                 {
-                    // Values above 99 are dropped; the pattern allows at most two digits.
-                    if (preset <= 99) LastPreset = preset;
+                    // Values above 99 are dropped; the pattern allows at most two digits. The camera's
+                    // 0-based number becomes the 1-based LastPreset, as in the command paths.
+                    if (preset <= 99) LastPreset = (ushort)(preset + 1);
                 }
             }
             catch

@@ -136,6 +136,13 @@ namespace BriveRa.Tests
         }
 
         [Fact]
+        public async Task PollKeepsRecalledPresetNumber()
+        {
+            await State(() => _driver.RecallPreset(3));
+            Assert.Equal(3, (await State(_driver.Register)).LastPreset);
+        }
+
+        [Fact]
         public void Zoom()
         {
             _driver.ZoomIn();
