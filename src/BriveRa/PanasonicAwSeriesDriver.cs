@@ -215,7 +215,7 @@ namespace BriveRa
         /// </summary>
         private async Task ResolveHostnamePrivate(string hostName)
         {
-            ClassLogger.Debug("[Device]: Resolving Hostname [{Hostname}]", this, hostName);
+            ClassLogger.Debug("[{Device}]: Resolving Hostname [{Hostname}]", this, hostName);
 
             //Set the Hostname
             Hostname = hostName;
@@ -232,7 +232,7 @@ namespace BriveRa
             // A failed lookup stores IPAddress.None, which blocks all sending until a later lookup
             // or a new IpAddress is set.
             _ipAddress = ip ?? IPAddress.None;
-            ClassLogger.Information("[Device]: [{Hostname}] resolved to [{IpAddress}]", this, hostName, _ipAddress);
+            ClassLogger.Information("[{Device}]: [{Hostname}] resolved to [{IpAddress}]", this, hostName, _ipAddress);
             // Unsubscribed so the short-lived resolver keeps no reference to this driver.
             resolver.StatusChanged -= ResolverOnStatusChanged;
 

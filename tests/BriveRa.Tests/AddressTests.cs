@@ -4,6 +4,9 @@ using System.Linq;
 using System.Threading.Tasks;
 using BriveRa;
 using Dorrorel_Core.Interfaces.Communications;
+using Serilog;
+using Serilog.Core;
+using Serilog.Events;
 using Xunit;
 
 namespace BriveRa.Tests
@@ -31,6 +34,25 @@ namespace BriveRa.Tests
             Assert.Equal("127.0.0.1", driver.IpAddress);
         }
 
+        private class Sink : ILogEventSink
+        {
+            public readonly ConcurrentQueue<string> Messages = new ConcurrentQueue<string>();
+            public void Emit(LogEvent logEvent) => Messages.Enqueue(logEvent.RenderMessage());
+        }
+
+        [Fact]
+        public async Task HostLoggerReceivesMessagesNamingTheCamera()
+        {
+            var sink = new Sink();
+            var driver = new PanasonicAwSeriesDriver(new DorrorelRemoteDeviceConfiguration.NetworkConfiguration { IpAddress = "127.0.0.1" });
+            driver.ClassLogger = new LoggerConfiguration().MinimumLevel.Verbose().WriteTo.Sink(sink).CreateLogger();
+
+            await driver.ResolveHostname("localhost");
+
+            Assert.Contains("[\"127.0.0.1 - AWCamera\"]: Resolving Hostname [\"localhost\"]", sink.Messages);
+            Assert.Contains("[\"127.0.0.1 - AWCamera\"]: [\"localhost\"] resolved to [\"127.0.0.1\"]", sink.Messages);
+        }
+
         [Fact]
         public async Task UnresolvableHostnameBlocksSending()
         {
@@ -46,9 +68,10 @@ namespace BriveRa.Tests
         }
 
         [Fact]
-        public void IpAddressSetterRejectsNonAddressAndIpv6()
+        public void PortZeroKeeps80AndSetterRejectsNonAddressAndIpv6()
         {
             var driver = new PanasonicAwSeriesDriver(new DorrorelRemoteDeviceConfiguration.NetworkConfiguration { IpAddress = "127.0.0.1" });
+            Assert.Equal(80, driver.Port);
 
             driver.IpAddress = "::1";
             Assert.Equal("127.0.0.1", driver.IpAddress);
