@@ -64,6 +64,12 @@ namespace BriveRa.Tests
             return command!;
         }
 
+        private void AssertSends(Action move, string command)
+        {
+            move();
+            Assert.Equal("/cgi-bin/aw_ptz " + command, NextCommand());
+        }
+
         [Fact]
         public async Task RegisterPollsAtOnceAndEveryFiveSecondsUntilUnregistered()
         {
@@ -119,14 +125,10 @@ namespace BriveRa.Tests
         [Fact]
         public async Task PanTiltAndStopClearsLastPreset()
         {
-            _driver.Up();
-            Assert.Equal("/cgi-bin/aw_ptz #T75", NextCommand());
-            _driver.Down();
-            Assert.Equal("/cgi-bin/aw_ptz #T25", NextCommand());
-            _driver.Left();
-            Assert.Equal("/cgi-bin/aw_ptz #P25", NextCommand());
-            _driver.Right();
-            Assert.Equal("/cgi-bin/aw_ptz #P75", NextCommand());
+            AssertSends(_driver.Up, "#T75");
+            AssertSends(_driver.Down, "#T25");
+            AssertSends(_driver.Left, "#P25");
+            AssertSends(_driver.Right, "#P75");
 
             await State(() => _driver.RecallPreset(2));
             NextCommand();
@@ -145,12 +147,9 @@ namespace BriveRa.Tests
         [Fact]
         public void Zoom()
         {
-            _driver.ZoomIn();
-            Assert.Equal("/cgi-bin/aw_ptz #Z75", NextCommand());
-            _driver.ZoomOut();
-            Assert.Equal("/cgi-bin/aw_ptz #Z25", NextCommand());
-            _driver.ZoomStop();
-            Assert.Equal("/cgi-bin/aw_ptz #Z50", NextCommand());
+            AssertSends(_driver.ZoomIn, "#Z75");
+            AssertSends(_driver.ZoomOut, "#Z25");
+            AssertSends(_driver.ZoomStop, "#Z50");
         }
 
         [Fact]
