@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Concurrent;
-using System.Linq;
 using System.Threading.Tasks;
 using BriveRa;
 using Dorrorel_Core.Interfaces.Communications;
@@ -44,7 +43,7 @@ namespace BriveRa.Tests
         public async Task HostLoggerReceivesMessagesNamingTheCamera()
         {
             var sink = new Sink();
-            var driver = new PanasonicAwSeriesDriver(new DorrorelRemoteDeviceConfiguration.NetworkConfiguration { IpAddress = "127.0.0.1" });
+            var driver = CameraTests.Driver("127.0.0.1", 0);
             driver.ClassLogger = new LoggerConfiguration().MinimumLevel.Verbose().WriteTo.Sink(sink).CreateLogger();
 
             await driver.ResolveHostname("localhost");
@@ -56,7 +55,7 @@ namespace BriveRa.Tests
         [Fact]
         public async Task UnresolvableHostnameBlocksSending()
         {
-            var driver = new PanasonicAwSeriesDriver(new DorrorelRemoteDeviceConfiguration.NetworkConfiguration { IpAddress = "127.0.0.1" });
+            var driver = CameraTests.Driver("127.0.0.1", 0);
             var statuses = new ConcurrentQueue<StatusCodes>();
             driver.StatusChanged += (s, e) => statuses.Enqueue(e.Status);
 
@@ -70,7 +69,7 @@ namespace BriveRa.Tests
         [Fact]
         public void PortZeroKeeps80AndSetterRejectsNonAddressAndIpv6()
         {
-            var driver = new PanasonicAwSeriesDriver(new DorrorelRemoteDeviceConfiguration.NetworkConfiguration { IpAddress = "127.0.0.1" });
+            var driver = CameraTests.Driver("127.0.0.1", 0);
             Assert.Equal(80, driver.Port);
 
             driver.IpAddress = "::1";

@@ -43,7 +43,7 @@ namespace BriveRa.Tests
             return port;
         }
 
-        private static PanasonicAwSeriesDriver Driver(string address, int port) =>
+        internal static PanasonicAwSeriesDriver Driver(string address, int port) =>
             new PanasonicAwSeriesDriver(new DorrorelRemoteDeviceConfiguration.NetworkConfiguration { IpAddress = address, Port = (ushort)port });
 
         private static async Task<T> After<T>(Action<EventHandler<T>> subscribe, Action action)
