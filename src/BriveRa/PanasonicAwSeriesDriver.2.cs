@@ -16,8 +16,7 @@ namespace BriveRa
         /// <inheritdoc />
         public bool SupportsAutoTracking
         {
-            // The getter always reports true, whatever value was stored through the setter.
-            get => true;
+            get => _supportsAutoTracking;
             internal set => UpdateProperty(ref _supportsAutoTracking, value);
         }
 

@@ -112,9 +112,9 @@ namespace BriveRa
                 return;
             }
 
-            // Resolution runs only when the IP field is empty; an invalid but non-empty IP is
-            // passed to the IpAddress setter instead, which turns it into IPAddress.None.
-            if (string.IsNullOrEmpty(config.IpAddress))
+            // Resolution runs whenever the IP field holds no address (the hostname is given, as
+            // checked above); a parsed address goes to the IpAddress setter instead.
+            if (returnedIpAddress == null)
             {
                 //Resolve the Hostname
                 Task.Run(async () =>
