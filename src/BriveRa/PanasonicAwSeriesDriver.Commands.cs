@@ -177,7 +177,7 @@ namespace BriveRa
                                     "\n(?:\\s|\\S)*?\n" +
                                     "(?:OSL\\:B7\\:(?'AutoTrackingAngleState'\\d))" +
                                     "\n(?:\\s|\\S)*?\n" +
-                                    "(?:OSL:BB:(?'AutTrackingStatus'\\d))" +
+                                    "(?:OSL:BB:(?'AutoTrackingStatus'\\d))" +
                                     "\n(?:\\s|\\S)*?\n" +
                                     "(?:OSL\\:BD\\:(?'AutoTrackingAutoStart'\\d))" +
                                     "\n(?:\\s|\\S)*?", options);
@@ -262,7 +262,7 @@ namespace BriveRa
             try
             {
                 var isAutoTrackingOnValue = match.Groups["AutoTrackingState"].Value;
-                ClassLogger.Verbose("[{Device}]: Parsing Auto Tracking State: [{AutoTrackingAutoStart}]", this, isAutoTrackingOnValue);
+                ClassLogger.Verbose("[{Device}]: Parsing Auto Tracking State: [{AutoTrackingState}]", this, isAutoTrackingOnValue);
                 switch (isAutoTrackingOnValue)
                 {
                     case "0":
@@ -283,7 +283,7 @@ namespace BriveRa
         {
             try
             {
-                var autoTrackingStatusValue = match.Groups["AutTrackingStatus"].Value;
+                var autoTrackingStatusValue = match.Groups["AutoTrackingStatus"].Value;
                 ParseAutoTrackingStatusString(autoTrackingStatusValue);
             }
             catch
@@ -296,7 +296,7 @@ namespace BriveRa
         {
             try
             {
-                ClassLogger.Verbose("[{Device}]: Parsing Auto Tracking Status: [{AutoTrackingAngleState}]", this, autoTrackingStatus);
+                ClassLogger.Verbose("[{Device}]: Parsing Auto Tracking Status: [{AutoTrackingStatus}]", this, autoTrackingStatus);
 
                 // Only 0 to 2 are accepted, matching the three AutoTrackingStatus members in
                 // order.
